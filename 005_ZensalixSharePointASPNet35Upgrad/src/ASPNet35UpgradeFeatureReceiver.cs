@@ -4,6 +4,9 @@ using Microsoft.SharePoint;
 using System.Reflection;
 using System.Web.Handlers;
 using System.Web;
+using Zensalix.SharePoint.Administration.Util;
+using SPWebConfigModificationType = Zensalix.SharePoint.Util.SPWebConfigModificationType;
+using WebConfigEntryActionType = Zensalix.SharePoint.Util.WebConfigEntryActionType;
 
 namespace Zensalix.SharePoint.ASPNet35Upgrade
 {

@@ -1,4 +1,5 @@
 using System.Configuration;
+using Zensalix.SharePoint.Administration.Util;
 namespace Zensalix.SharePoint.ASPNet35Upgrade
 {
     /// <summary>

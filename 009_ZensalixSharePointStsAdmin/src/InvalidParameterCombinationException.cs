@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Zensalix.SharePoint.Features.Util;
 using Zensalix.SharePoint.StsAdmin.Util;
 
 namespace Zensalix.SharePoint.StsAdmin

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using Zensalix.SharePoint.Features.Util;
 using Zensalix.SharePoint.StsAdmin.Util;
 
 namespace Zensalix.SharePoint.StsAdmin

@@ -6,6 +6,7 @@ using System.Threading;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.StsAdmin;
+using Zensalix.SharePoint.Features.Util;
 using Zensalix.SharePoint.StsAdmin.Util;
 
 namespace Zensalix.SharePoint.StsAdmin

@@ -1,7 +1,6 @@
 using System;
 using System.Security.Permissions;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Administration;
 using System.Linq;
 using System.Xml;

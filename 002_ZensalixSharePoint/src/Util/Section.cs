@@ -19,3 +19,15 @@ namespace Zensalix.SharePoint.Util
         }
     }
 }
+
+namespace Zensalix.SharePoint.Util
+{
+    /// <summary>
+    /// A configuration section declaration: its type and the section group it sits in.
+    /// </summary>
+    public class Section : ISectionGroupElement
+    {
+        public SectionGroup Parent { get; set; }
+        public System.Type Type { get; set; }
+    }
+}

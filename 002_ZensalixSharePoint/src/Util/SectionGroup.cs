@@ -21,3 +21,15 @@ namespace Zensalix.SharePoint.Util
         }
     }
 }
+
+namespace Zensalix.SharePoint.Util
+{
+    /// <summary>
+    /// A configuration section group declaration: its type and the group it is nested in.
+    /// </summary>
+    public class SectionGroup : ISectionGroupElement
+    {
+        public SectionGroup Parent { get; set; }
+        public Type Type { get; set; }
+    }
+}

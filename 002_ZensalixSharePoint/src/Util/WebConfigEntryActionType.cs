@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.Configuration;
 using System.Web;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;

@@ -6,6 +6,8 @@ using System.Xml.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Zensalix.SharePoint.Administration.Util;
+using SPWebConfigModificationType = Zensalix.SharePoint.Util.SPWebConfigModificationType;
+using WebConfigEntryActionType = Zensalix.SharePoint.Util.WebConfigEntryActionType;
 using System;
 using System.Data;
 namespace Zensalix.SharePoint.Administration.FeatureReceivers

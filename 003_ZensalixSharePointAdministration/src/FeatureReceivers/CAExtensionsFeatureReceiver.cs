@@ -2,6 +2,7 @@ using System;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
 using Zensalix.SharePoint.Administration.Util;
+using Zensalix.SharePoint.Util;
 
 namespace Zensalix.SharePoint.Administration.FeatureReceivers
 {

@@ -5,6 +5,8 @@ using System.Web;
 using System.Web.Configuration;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using SPWebConfigModificationType = Zensalix.SharePoint.Util.SPWebConfigModificationType;
+using WebConfigEntryActionType = Zensalix.SharePoint.Util.WebConfigEntryActionType;
 
 namespace Zensalix.SharePoint.Administration.Util
 {
@@ -58,9 +60,9 @@ namespace Zensalix.SharePoint.Administration.Util
             Modify(CreateCompilationAssemblyModification(assemblyName), type);
         }
 
-        public void ModifyCompilationAssembly(Assembly assembly, SPWebConfigModificationType type)
+        public void ModifyCompilationAssembly(Assembly assemblyRef, SPWebConfigModificationType type)
         {
-            ModifyCompilationAssembly(assembly.FullName, type);
+            ModifyCompilationAssembly(assemblyRef.FullName, type);
         }
 
         public void ModifyHttpModule<T>(string name, WebConfigEntryActionType actionType, SPWebConfigModificationType type) where T : IHttpModule
@@ -68,9 +70,9 @@ namespace Zensalix.SharePoint.Administration.Util
             Modify(CreateHttpModuleModification<T>(name, actionType), type);
         }
 
-        public void ModifyHttpHandler(HttpHandlerAction handler, WebConfigEntryActionType actionType, SPWebConfigModificationType type)
+        public void ModifyHttpHandler(HttpHandlerAction originalActionValues, WebConfigEntryActionType addHandler, SPWebConfigModificationType modificationType)
         {
-            Modify(CreateHttpHandlerModification(handler, actionType), type);
+            Modify(CreateHttpHandlerModification(originalActionValues, addHandler), modificationType);
         }
 
         public void ModifyAppSetting(string key, string value, SPWebConfigModificationType type)
@@ -101,9 +103,9 @@ namespace Zensalix.SharePoint.Administration.Util
             Modify(CreateControlsSectionModification(), SPWebConfigModificationType.Add);
         }
 
-        public void ModifyControl(string tagPrefix, string nameSpace, Assembly assembly, SPWebConfigModificationType type)
+        public void ModifyControl(string tagPrefix, string @namespace, Assembly assemblyRef, SPWebConfigModificationType type)
         {
-            Modify(CreateControlModification(tagPrefix, nameSpace, assembly.FullName), type);
+            Modify(CreateControlModification(tagPrefix, @namespace, assemblyRef.FullName), type);
         }
 
         public void ModifyControl(string tagPrefix, string nameSpace, string assemblyName, SPWebConfigModificationType type)
@@ -111,9 +113,9 @@ namespace Zensalix.SharePoint.Administration.Util
             Modify(CreateControlModification(tagPrefix, nameSpace, assemblyName), type);
         }
 
-        public void ModifyDependentAssembly(string name, string publicKeyToken, string oldVersion, string newVersion, SPWebConfigModificationType type)
+        public void ModifyDependentAssembly(string assemblyName, string publicKeyToken, string oldVersionRange, string fullNewVersion, SPWebConfigModificationType type)
         {
-            Modify(CreateDependentAssemblyModification(name, publicKeyToken, oldVersion, newVersion), type);
+            Modify(CreateDependentAssemblyModification(assemblyName, publicKeyToken, oldVersionRange, fullNewVersion), type);
         }
 
         public void ModifyRootSection(string name, string value, SPWebConfigModificationType type)

@@ -7,6 +7,7 @@ namespace Zensalix.SharePoint.Features.Web.UI.WebParts
     using System.Xml.Serialization;
     using System.Runtime.InteropServices;
     using System.ComponentModel;
+    using Zensalix.SharePoint.Web.UI.WebParts;
 
     [DefaultProperty("WrappedUserControlVirtualPath"), XmlRoot(Namespace = "Zensalix.SharePoint.Features.UI.WebParts.ControlWrapperWebPart"), Guid("ebcd7a69-fc5c-452a-9639-6c07969e6991")]
     public class ControlWrapperWebPart : WebEditableWebPart, IControlWrapper
