@@ -17,6 +17,12 @@ namespace Microsoft.SharePoint
         DocumentLibrary = 101
     }
 
+    public enum SPBaseType
+    {
+        GenericList,
+        DocumentLibrary
+    }
+
     public class SPListCollection : List<SPList>
     {
         private readonly SPWeb _web;
@@ -59,6 +65,13 @@ namespace Microsoft.SharePoint
         public Guid ID { get { return Xml.Id(Element); } }
         public string Title { get { return (string)Element.Attribute("Title"); } }
         public bool Hidden { get { return (bool?)Element.Attribute("Hidden") == true; } }
+
+        /// <summary>Document libraries (template 101) and galleries (113) hold files; other lists hold items.</summary>
+        public SPBaseType BaseType
+        {
+            get { return new[] { "DocumentLibrary", "101", "113" }.Contains((string)Element.Attribute("Template")) ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; }
+        }
+
         public IEnumerable<SPListItem> Items { get { return Element.Elements("Item").Select(e => new SPListItem(this, e)).ToList(); } }
         public IEnumerable<SPView> Views { get { return Element.Elements("View").Select(e => new SPView(this, e)).ToList(); } }
 
@@ -80,6 +93,10 @@ namespace Microsoft.SharePoint
         public SPList ParentList { get; private set; }
         public SPWeb Web { get { return ParentList.ParentWeb; } }
         public int ID { get { return (int)Element.Attribute("Id"); } }
+        public string Name { get { return (string)Element.Attribute("Name"); } }
+
+        /// <summary>The item's URL relative to its web, e.g. "Shared Documents/Plan.docx".</summary>
+        public string Url { get { return (string)ParentList.Element.Attribute("Url") + "/" + Name; } }
         public SPFile File { get { return new SPFile(this); } }
 
         /// <summary>A field's value: the item's attribute of that name.</summary>
@@ -108,7 +125,7 @@ namespace Microsoft.SharePoint
 
         internal SPFile(SPListItem item) { _item = item; }
 
-        public string Name { get { return (string)_item.Element.Attribute("Name"); } }
+        public string Name { get { return _item.Name; } }
 
         public SPLimitedWebPartManager GetLimitedWebPartManager(PersonalizationScope scope)
         {
