@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.SharePoint.ApplicationPages;
 using Microsoft.SharePoint.WebControls;
-using Zensalix.SharePoint.Administration.Web.UI.WebControls;
+using Zensalix.SharePoint.Web.UI.WebControls;
 using Microsoft.SharePoint.Administration;
 using Zensalix.SharePoint.Administration.Util;
 

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
-using Zensalix.SharePoint.Administration.Util;
-using Zensalix.SharePoint.Administration.Web.UI.WebControls;
+using Zensalix.SharePoint.Util;
+using Zensalix.SharePoint.Web.UI.WebControls;
 
 namespace Zensalix.SharePoint.Administration.Web.UI
 {

@@ -9,7 +9,7 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.ApplicationPages;
-using Zensalix.SharePoint.CAExtensions.Web.UI.WebControls;
+using Zensalix.SharePoint.Web.UI.WebControls;
 
 namespace Zensalix.SharePoint.CAExtensions.Web.UI
 {

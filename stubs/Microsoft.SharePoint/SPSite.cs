@@ -87,7 +87,10 @@ namespace Microsoft.SharePoint
         }
     }
 
-    /// <summary>The site and web a request's URL names; /_admin/ pages are Central Administration's.</summary>
+    /// <summary>
+    /// The site and web the request's URL names, as the user asked for it (a subsite's
+    /// /_layouts/ page runs in that subsite); /_admin/ pages are Central Administration's.
+    /// </summary>
     public class SPContext
     {
         private SPContext(string path)
@@ -105,7 +108,7 @@ namespace Microsoft.SharePoint
                 var http = HttpContext.Current;
                 if (http == null) return null;
                 var context = http.Items[typeof(SPContext)] as SPContext;
-                if (context == null) http.Items[typeof(SPContext)] = context = new SPContext(http.Request.Path);
+                if (context == null) http.Items[typeof(SPContext)] = context = new SPContext(http.Request.RawUrl.Split('?')[0]);
                 return context;
             }
         }

@@ -16,11 +16,18 @@ namespace Microsoft.SharePoint.WebControls
         public SPWeb Web { get { return SPContext.Current.Web; } }
         public new SPSite Site { get { return SPContext.Current.Site; } }
 
-        /// <summary>Refuses a user who is not a site collection administrator when the page requires one.</summary>
+        /// <summary>
+        /// Refuses a user who is not a site collection administrator when the page requires one:
+        /// an access-denied page (403), or the exception itself while access-denied handling is off.
+        /// </summary>
         protected override void OnPreInit(EventArgs e)
         {
             if (RequireSiteAdministrator && !Web.CurrentUser.IsSiteAdmin)
-                throw new UnauthorizedAccessException(string.Format("Access denied: {0} is not a site collection administrator of {1}.", Web.CurrentUser.LoginName, Site.Url));
+            {
+                var message = string.Format("Access denied: {0} is not a site collection administrator of {1}.", Web.CurrentUser.LoginName, Site.Url);
+                if (SPSecurity.CatchAccessDeniedException) throw new HttpException(403, message);
+                throw new UnauthorizedAccessException(message);
+            }
             base.OnPreInit(e);
         }
     }
