@@ -64,6 +64,7 @@ namespace Zensalix.Tests
         [Theory]
         [InlineData(typeof(Zensalix.SharePoint.Administration.Web.UI.FarmPropertiesEditor))]
         [InlineData(typeof(Zensalix.SharePoint.CAExtensions.Web.UI.FarmPropertiesEditor))]
+        [InlineData(typeof(Zensalix.SharePoint.Features.Web.UI.FarmPropertiesEditor))]
         public void FarmPropertiesPagesListAddChangeAndDeleteTheFarmsProperties(Type pageType)
         {
             var page = typeof(Pages).GetMethod("Open").MakeGenericMethod(pageType).Invoke(null, new object[] { "http://127.0.0.1:8080/_admin/FarmPropertiesEditor.aspx", null });
@@ -75,10 +76,12 @@ namespace Zensalix.Tests
             Assert.Equal(new[] { "zensalix.region=South" }, Pages.SavedProperties("Farm"));
         }
 
-        [Fact]
-        public void WebPropertiesPageEditsTheWebItRunsIn()
+        [Theory]
+        [InlineData(typeof(Zensalix.SharePoint.Administration.Web.UI.WebPropertiesEditor))]
+        [InlineData(typeof(Zensalix.SharePoint.Features.Web.UI.WebPropertiesEditor))]
+        public void WebPropertiesPagesEditTheWebTheyRunIn(Type pageType)
         {
-            var page = Pages.Open<Zensalix.SharePoint.Administration.Web.UI.WebPropertiesEditor>("http://127.0.0.1:8080/projects/_layouts/zensalix.administration/WebPropertiesEditor.aspx");
+            var page = typeof(Pages).GetMethod("Open").MakeGenericMethod(pageType).Invoke(null, new object[] { "http://127.0.0.1:8080/projects/_layouts/WebPropertiesEditor.aspx", null });
             Pages.Add(page, "zensalix.a", "one");
             Assert.Equal(1, Pages.Update(page, "zensalix.a", "uno", "one"));
             Assert.Equal(new[] { "zensalix.a=uno" }, Pages.Select(page));

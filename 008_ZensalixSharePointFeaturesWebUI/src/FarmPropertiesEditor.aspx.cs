@@ -7,7 +7,7 @@ using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.ApplicationPages;
-using Zensalix.SharePoint.Features.Web.UI.WebControls;
+using Zensalix.SharePoint.Web.UI.WebControls;
 
 namespace Zensalix.SharePoint.Features.Web.UI
 {

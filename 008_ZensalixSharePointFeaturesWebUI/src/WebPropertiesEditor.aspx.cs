@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Administration;
 using System.Web.UI.WebControls;
 using System.Security.Permissions;
 using System.Security.Principal;
-using Zensalix.SharePoint.Features.Web.UI.WebControls;
+using Zensalix.SharePoint.Web.UI.WebControls;
 using Zensalix.SharePoint.Features.Util;
 
 namespace Zensalix.SharePoint.Features.Web.UI

@@ -5,6 +5,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Microsoft.SharePoint;
+using Zensalix.SharePoint.Web.UI;
+using Zensalix.SharePoint.Web.UI.WebParts;
 using Zensalix.SharePoint.Features.Web.UI.WebParts;
 using Zensalix.SharePoint.Features.Util;
 
@@ -176,9 +178,9 @@ namespace Zensalix.SharePoint.Features.Web.UI.UserControls
 
         void PerformDataBinding(SPWeb web)
         {
-            ddlList.DataSource = (from SPList list in web.Lists
-                                  where !list.Hidden
-                                  select new { Id = list.ID, Name = list.Title }).ToArray();
+            ddlList.DataSource = (from SPList webList in web.Lists
+                                  where !webList.Hidden
+                                  select new { Id = webList.ID, Name = webList.Title }).ToArray();
             ddlList.DataBind();
 
             if (ListId != null)
@@ -245,7 +247,7 @@ namespace Zensalix.SharePoint.Features.Web.UI.UserControls
 
         #region IWebPartEditor Implementation
 
-        public ListViewWebPart ParentWebPart
+        public ListViewWebPart WebPartToEdit
         {
             get; 
             set;
@@ -257,21 +259,21 @@ namespace Zensalix.SharePoint.Features.Web.UI.UserControls
             if (IsInvalidSite) 
                 return false;
 
-            ParentWebPart.IsRemoteList = IsRemoteList;
-            ParentWebPart.RemoteSiteId = RemoteSiteId;
-            ParentWebPart.RemoteWebId = RemoteWebId;
-            ParentWebPart.ListId = ListId;
-            ParentWebPart.DefaultViewId = DefaultViewId;
+            WebPartToEdit.IsRemoteList = IsRemoteList;
+            WebPartToEdit.RemoteSiteId = RemoteSiteId;
+            WebPartToEdit.RemoteWebId = RemoteWebId;
+            WebPartToEdit.ListId = ListId;
+            WebPartToEdit.DefaultViewId = DefaultViewId;
             return true;
         }
 
         public void SyncChanges()
         {
-            IsRemoteList = ParentWebPart.IsRemoteList;
-            RemoteSiteId = ParentWebPart.RemoteSiteId;
-            RemoteWebId = ParentWebPart.RemoteWebId;
-            ListId = ParentWebPart.ListId;
-            DefaultViewId = ParentWebPart.DefaultViewId;
+            IsRemoteList = WebPartToEdit.IsRemoteList;
+            RemoteSiteId = WebPartToEdit.RemoteSiteId;
+            RemoteWebId = WebPartToEdit.RemoteWebId;
+            ListId = WebPartToEdit.ListId;
+            DefaultViewId = WebPartToEdit.DefaultViewId;
             IsStateInitialized = true;
         }
         #endregion

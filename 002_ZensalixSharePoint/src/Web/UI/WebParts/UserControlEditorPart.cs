@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -27,6 +28,14 @@ namespace Zensalix.SharePoint.Web.UI.WebParts
         {
             _editor = Page.LoadControl(_userControlVirtualPath);
             Controls.Add(_editor);
+        }
+
+        /// <summary>
+        /// Leaves out EditorPart's check for an editor zone: this part keeps the part it edits
+        /// itself, so it also serves on a page that has no zone (Mono's System.Web has none).
+        /// </summary>
+        protected override void OnPreRender(EventArgs e)
+        {
         }
 
         public override bool ApplyChanges()
