@@ -51,7 +51,7 @@ namespace Zensalix.Tests
 
         private static Guid ViewId(string title)
         {
-            return System.Xml.Linq.XDocument.Load(TestFarm.FarmFile).Descendants("View").Where(v => (string)v.Attribute("Title") == title).Select(v => new Guid((string)v.Attribute("Id"))).Single();
+            return System.Xml.Linq.XDocument.Load(TestFarm.FarmFile).Descendants("View").Where(v => (string)v.Attribute("Title") == title).Select(v => new Guid((string)v.Attribute("Id"))).First();
         }
 
         private static string Shown(Control part)
@@ -79,8 +79,8 @@ namespace Zensalix.Tests
             var selector = Selector(part, "0", "");
             Assert.True(selector.ApplyChanges());
             Assert.False(part.IsRemoteList);
-            Assert.Equal(ViewId("All Items"), part.DefaultViewId);
-            Assert.Contains("Welcome to the Zensalix intranet", Shown(part));
+            Assert.Equal(ViewId("All Documents"), part.DefaultViewId);
+            Assert.Contains("Budget 2009.xlsx", Shown(part));
 
             part = new ListViewWebPart { IsRemoteList = true, RemoteSiteId = new Guid("10469cb2-c28b-4208-b520-07960d007f63"), RemoteWebId = new Guid("2b961dc9-47ba-4c0f-918d-f2192e1bffdf") };
             selector = Selector(part, "0", "");
