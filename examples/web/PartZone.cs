@@ -1,7 +1,8 @@
 // The host's part of a SharePoint web part page for the example pages (README.md). Mono's
 // System.Web has no WebPartManager or EditorZone, and a web part cannot render itself there, so
 // this zone plays them: it holds the parts declared inside it, renders each part's child
-// controls, keeps the parts' [Personalizable] values between requests, connects a provider part
+// controls, keeps the parts' [Personalizable] values between requests (in application state),
+// connects a provider part
 // to a consumer part, and in edit mode (?edit=1) shows each part's [WebBrowsable] properties and
 // its CreateEditorParts() with an Apply button.
 using System;
@@ -72,6 +73,7 @@ namespace Zensalix.Examples.Web
             base.OnLoad(e);
             if (EditMode && !Page.IsPostBack) SyncChanges();
             Page.PreRenderComplete += Connect;
+            Page.PreRenderComplete += (sender, args) => Keep();
         }
 
         private void SyncChanges()
@@ -95,10 +97,20 @@ namespace Zensalix.Examples.Web
                 _error.Text = ex.Message;
                 return;
             }
+            Keep();
+            Page.Response.Redirect(Page.Request.RawUrl);
+        }
+
+        /// <summary>
+        /// Keeps the parts' personalizable values for the next request, unless an edit was refused
+        /// half applied; a default a part builds on first use is kept too.
+        /// </summary>
+        private void Keep()
+        {
+            if (_error.Text.Length > 0) return;
             foreach (var part in _parts)
                 foreach (var property in Personalizable(part))
                     Page.Application[Key(part, property)] = property.GetValue(part, null);
-            Page.Response.Redirect(Page.Request.RawUrl);
         }
 
         /// <summary>Hands each provider's connection point to the consumer method that takes its type.</summary>
