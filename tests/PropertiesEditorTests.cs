@@ -1,19 +1,8 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Web;
-using System.Web.UI;
-using System.Xml.Linq;
-using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.WebControls;
 using Xunit;
 using Zensalix.SharePoint.Web.UI.Pages;
 using Zensalix.SharePoint.Web.UI.UserControls;
-using Zensalix.SharePoint.Web.UI.WebControls;
 
 namespace Zensalix.Tests
 {
