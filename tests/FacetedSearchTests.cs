@@ -2,10 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Threading;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.UI;
@@ -126,7 +128,18 @@ namespace Zensalix.Tests
                 new DateTime(2010, 1, 1), new DateTime(2009, 12, 31, 23, 59, 59), DBNull.Value, new DateTime(2009, 12, 1), new DateTime(2009, 3, 5)));
             Assert.Equal(new[] { "200903 1", "200912 2", "201001 1" }, facets.Select(f => f.Key + " " + f.Count));
             Assert.Equal("December 2009", facets[1].DisplayName);
-            Assert.Equal("(Write > '2009/12/01 00:00:00' And Write < '2010/01/01 00:00:00')", facets[1].FilterString);
+            Assert.Equal("(Write >= '2009/12/01 00:00:00' And Write < '2010/01/01 00:00:00')", facets[1].FilterString);
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.Equal(facets[1].FilterString, provider.GetFacets(Results("Write", typeof(DateTime), new DateTime(2009, 12, 1)))[0].FilterString);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         private class ByCountBuilder : StringArrayManagedPropertyFacetBuilder
@@ -224,6 +237,42 @@ namespace Zensalix.Tests
             Assert.Equal("CONTAINS('\"budget\" AND \"annual plan\" AND (\"alpha\" OR \"beta\") AND NOT \"draft\"')", Query("ignored",
                 "a%24ASB_TQS_AndQ_tb=budget&a%24ASB_TQS_PhraseQ_tb=annual+plan&a%24ASB_TQS_OrQ_tb=alpha+beta&a%24ASB_TQS_NotQ_tb=+draft+"));
             Assert.Null(Query("", null));
+        }
+
+        /// <summary>The search facets control's fields, made here as its markup would make them.</summary>
+        private class Facets : SearchFacets
+        {
+            public Facets()
+            {
+                ASB_TQS_AndQ_tb = new HiddenField();
+                phScopeHiddenFields = new PlaceHolder();
+                debugPanel = new Panel();
+            }
+
+            public string ScopeFields
+            {
+                get
+                {
+                    var writer = new StringWriter();
+                    phScopeHiddenFields.RenderControl(new HtmlTextWriter(writer));
+                    return writer.ToString();
+                }
+            }
+        }
+
+        [Fact]
+        public void PostedScopeFieldsComeBackAsHiddenInputsWithTheirNamesEncoded()
+        {
+            HttpContext.Current = null;
+            var page = new Page();
+            HttpContext.Current = new HttpContext(new Request("budget", "ctl00%24m%24ASB_SS_scb_R%26D=1"));
+            Pages.Call(page, "SetContext", HttpContext.Current);
+            var part = new FacetedSearchWebPart();
+            page.Controls.Add(part);
+            var facets = new Facets();
+            part.Controls.Add(facets);
+            Pages.Call(facets, "Page_PreRender", facets, EventArgs.Empty);
+            Assert.Equal("<input id=\"ctl00$m$ASB_SS_scb_R&amp;D\" name=\"ctl00$m$ASB_SS_scb_R&amp;D\" type=\"hidden\" value=\"1\" />", facets.ScopeFields);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 namespace Zensalix.Office.Server.Search.FacetedSearch.Providers
 {
     public class DateTimeManagedPropertyFacetBuilder : BaseManagedPropertyFacetBuilder<DateTime>
@@ -20,7 +21,7 @@ namespace Zensalix.Office.Server.Search.FacetedSearch.Providers
 
         protected string LoadMonthDisplayDateFormatFromConfiguration()
         {
-            string format = Configuration.Properties[MonthDisplayDateFormatKey];
+            string format = Configuration.Properties == null ? null : Configuration.Properties[MonthDisplayDateFormatKey];
             if (string.IsNullOrEmpty(format)) return DefaultMonthDisplayDateFormat;
             return format;
         }
@@ -43,10 +44,11 @@ namespace Zensalix.Office.Server.Search.FacetedSearch.Providers
             // 00:00:00 to 2024/04/01 00:00:00.
             DateTime start = new DateTime(value.Year, value.Month, 1);
             DateTime end = start.AddMonths(1);
-            // Both bounds are strict, so an item stamped exactly at midnight on the first of the
-            // month falls outside this facet.
-            string filterString = string.Format("({0} > '{1}' And {0} < '{2}')", ManagedPropertyName,
-                start.ToString(FilterStringDateFormat), end.ToString(FilterStringDateFormat));
+            // The start is included and the end is not, so an item stamped exactly at midnight on
+            // the first of the month falls in this facet. The dates are written in the invariant
+            // culture, whatever the server's culture.
+            string filterString = string.Format("({0} >= '{1}' And {0} < '{2}')", ManagedPropertyName,
+                start.ToString(FilterStringDateFormat, CultureInfo.InvariantCulture), end.ToString(FilterStringDateFormat, CultureInfo.InvariantCulture));
             return new Facet(FacetedSearchContext, Configuration, key,
                 value.ToString(MonthDisplayDateFormat), filterString);
         }

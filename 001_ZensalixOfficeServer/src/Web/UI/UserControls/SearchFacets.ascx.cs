@@ -82,10 +82,10 @@ namespace Zensalix.Office.Server.Web.UI.UserControls
                     // A key can be listed in AllKeys with no value, so null becomes an empty
                     // string before it is written out.
                     string value = Request.Form[key] ?? string.Empty;
-                    // The value is attribute-encoded so a posted quote or angle bracket cannot
-                    // break out of the hidden input; the key is written as posted.
+                    // The key and the value are attribute-encoded so a posted quote or angle
+                    // bracket cannot break out of the hidden input.
                     phScopeHiddenFields.Controls.Add(new LiteralControl(string.Format("<input id=\"{0}\" name=\"{0}\" type=\"hidden\" value=\"{1}\" />",
-                        key, HttpUtility.HtmlAttributeEncode(value))));
+                        HttpUtility.HtmlAttributeEncode(key), HttpUtility.HtmlAttributeEncode(value))));
                 }
                 // the search-type parameter "adp.asbresulttype.aspx?sq=2" does not allow a postback value with the 
                 // smartcms webpart; re-inject the related form input
