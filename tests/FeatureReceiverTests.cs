@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
@@ -32,15 +33,23 @@ namespace Zensalix.Tests
             return output;
         }
 
+        public const string WebPartFeatureFolder = "001_ZensalixOfficeServer/TEMPLATE/FEATURES/ZensalixFacetedSearchWebPart";
+
         private static string[] GalleryFiles()
         {
-            return new SPSite("http://127.0.0.1:8080/").RootWeb.Lists["Web Part Gallery"].Items.Select(i => i.File.Name).ToArray();
+            return new SPSite("http://127.0.0.1:8080/").RootWeb.GetCatalog(SPListTemplateType.WebPartCatalog).Items.Select(i => i.File.Name).ToArray();
         }
 
+        /// <summary>The gallery has a title of another language, and a comment stands in the feature's module.</summary>
         [Fact]
         public void WebPartFeatureDeactivationRemovesItsWebPartsFromTheGallery()
         {
-            TestFarm.Open();
+            TestFarm.Open(farm => farm.Descendants("List").Single(l => (string)l.Attribute("Title") == "Web Part Gallery").SetAttributeValue("Title", "Webpartkatalog"));
+            TestFarm.Feature(WebPartFeatureFolder, folder =>
+            {
+                var elements = Path.Combine(folder, "elements.xml");
+                File.WriteAllText(elements, File.ReadAllText(elements).Replace("<File ", "<!-- the faceted search part --><File "));
+            });
             new SPSite("http://127.0.0.1:8080/").Features.Add(WebPartFeature);
             Assert.Equal(new[] { "MSContentEditor.dwp", "FacetedSearchWebPart.webpart" }, GalleryFiles());
 
@@ -93,6 +102,16 @@ namespace Zensalix.Tests
             Assert.Contains(modifications, m => m.Name == "../httpHandlers[0=0]/remove[@verb='*' and @path='*.asmx']" && m.Path == "configuration/system.web/httpHandlers");
             Assert.Contains(modifications, m => m.Name == "sectionGroup[@name='webServices']"
                 && m.Path == "configuration/configSections/sectionGroup[@name='system.web.extensions']/sectionGroup[@name='scripting']");
+        }
+
+        [Fact]
+        public void RemoveTakesOutTheEntryAnAddWithTheSameArgumentsQueued()
+        {
+            TestFarm.Open();
+            var helper = new SPWebConfigModificationHelper(ContentWebApplication(), "zensalix.test");
+            helper.ModifyAppSetting("zensalix.theme", "Dark", SPWebConfigModificationType.Add);
+            helper.ModifyAppSetting("zensalix.theme", "Dark", SPWebConfigModificationType.Remove);
+            Assert.DoesNotContain(ContentWebApplication().WebConfigModifications, m => m.Owner == "zensalix.test");
         }
 
         [Fact]

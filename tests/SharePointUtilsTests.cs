@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.SharePoint;
@@ -83,7 +84,9 @@ namespace Zensalix.Tests
         {
             TestFarm.Open();
             var created = 0;
-            var list = RootWeb().GetOrCreateList("Tasks", "Team tasks", SPListTemplateType.GenericList, l => created++);
+            var web = RootWeb();
+            var list = web.GetOrCreateList("Tasks", "Team tasks", SPListTemplateType.GenericList, l => created++);
+            Assert.Same(web, list.ParentWeb);
             var again = RootWeb().GetOrCreateList("Tasks", "Team tasks", SPListTemplateType.GenericList, l => created++);
             Assert.Equal(1, created);
             Assert.Equal(list.ID, again.ID);
@@ -110,6 +113,17 @@ namespace Zensalix.Tests
             webApplication.EnsureFeaturesActivatedInAllChildren(true, Config.CentralAdminCustomActionsFeatureID);
             webApplication.EnsureFeaturesDeactivatedInAllChildren(true, Config.CentralAdminCustomActionsFeatureID);
             Assert.All(new SPSite("http://127.0.0.1:8080/").AllWebs, w => Assert.False(w.Features.IsActivated(Config.CentralAdminCustomActionsFeatureID)));
+        }
+
+        [Fact]
+        public void AFeatureThatFailsToActivateIsSkippedOrThrown()
+        {
+            TestFarm.Open();
+            TestFarm.Feature(FeatureReceiverTests.WebPartFeatureFolder, folder => File.Delete(Path.Combine(folder, "elements.xml")));
+            var webApplication = FeatureReceiverTests.ContentWebApplication();
+            webApplication.EnsureFeaturesActivatedInAllChildren(false, FeatureReceiverTests.WebPartFeature);
+            Assert.Throws<FileNotFoundException>(() => webApplication.EnsureFeaturesActivatedInAllChildren(true, FeatureReceiverTests.WebPartFeature));
+            Assert.False(new SPSite("http://127.0.0.1:8080/").Features.IsActivated(FeatureReceiverTests.WebPartFeature));
         }
 
         [Fact]

@@ -37,6 +37,19 @@ namespace Zensalix.Tests
             return SPFarm.Local;
         }
 
+        /// <summary>
+        /// A copy of a part's feature folder, changed by the test, in a hive root of the test's own
+        /// listed ahead of the parts' folders, so the copy is the one the farm finds.
+        /// </summary>
+        public static void Feature(string partFeatureFolder, Action<string> edit)
+        {
+            var hive = Path.Combine(Directory, "hive");
+            var folder = Path.Combine(hive, "TEMPLATE", "FEATURES", Path.GetFileName(partFeatureFolder));
+            Copy(Path.Combine(Root, partFeatureFolder), folder);
+            edit(folder);
+            Environment.SetEnvironmentVariable(SPFarm.HiveSetting, hive + Path.PathSeparator + Environment.GetEnvironmentVariable(SPFarm.HiveSetting));
+        }
+
         public static string WebConfig { get { return File.ReadAllText(Path.Combine(Directory, "webapps", "content", "web.config")); } }
         public static string BaseWebConfig { get { return File.ReadAllText(Path.Combine(Directory, "webapps", "content", "web.base.config")); } }
 

@@ -14,7 +14,8 @@ namespace Microsoft.SharePoint
     public enum SPListTemplateType
     {
         GenericList = 100,
-        DocumentLibrary = 101
+        DocumentLibrary = 101,
+        WebPartCatalog = 113
     }
 
     public enum SPBaseType

@@ -215,6 +215,13 @@ namespace Microsoft.SharePoint
         public bool AllowUnsafeUpdates { get; set; }
         public SPUser CurrentUser { get { return Site.User; } }
         public SPListCollection Lists { get { return new SPListCollection(this); } }
+
+        /// <summary>The gallery of the template, found by its template whatever its title.</summary>
+        public SPList GetCatalog(SPListTemplateType typeCatalog)
+        {
+            var templates = new[] { ((int)typeCatalog).ToString(), typeCatalog.ToString() };
+            return Lists.Find(l => templates.Contains((string)l.Element.Attribute("Template"))) ?? throw new ArgumentException("Value does not fall within the expected range.");
+        }
         public SPFeatureCollection Features { get { return new SPFeatureCollection(Element, this); } }
         public SPContentTypeCollection ContentTypes { get { return new SPContentTypeCollection(this); } }
         public SPFieldCollection Fields { get { return new SPFieldCollection(Element); } }

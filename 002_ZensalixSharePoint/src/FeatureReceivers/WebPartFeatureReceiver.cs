@@ -20,9 +20,9 @@ namespace Zensalix.SharePoint.FeatureReceivers
         public override void FeatureDeactivating(SPSite site, SPFeatureReceiverProperties properties)
         {
             var element = properties.Definition.GetElementDefinitions(CultureInfo.InvariantCulture);
-            var webparts = element.Cast<SPElementDefinition>().SelectMany(e => e.XmlDefinition.ChildNodes.Cast<XmlElement>().Where(n => n.Name.Equals("File")).Select(n => n.Attributes["Url"].Value)).ToList();
+            var webparts = element.Cast<SPElementDefinition>().SelectMany(e => e.XmlDefinition.ChildNodes.OfType<XmlElement>().Where(n => n.Name.Equals("File")).Select(n => n.Attributes["Url"].Value)).ToList();
             var web = site.RootWeb;
-            var wpg = web.Lists["Web Part Gallery"];
+            var wpg = web.GetCatalog(SPListTemplateType.WebPartCatalog);
             // Matches are collected into a list first so that deleting does not change the
             // collection being enumerated.
             var close = wpg.Items.Cast<SPListItem>().Where(li => webparts.Contains(li.File.Name)).ToList();

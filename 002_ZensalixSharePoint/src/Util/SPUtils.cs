@@ -22,15 +22,21 @@ namespace Zensalix.SharePoint.Util
         private static object ProvisionLock = new object();
 
         /// <summary>
-        /// Runs the action with unsafe updates allowed and then restores the previous flag. If the
-        /// action throws, the restore is skipped and the web keeps AllowUnsafeUpdates set to true.
+        /// Runs the action with unsafe updates allowed and then restores the previous flag, also
+        /// when the action throws.
         /// </summary>
         public static void DoUnsafeUpdate(this SPWeb web, Action action)
         {
             bool oldValue = web.AllowUnsafeUpdates;
             web.AllowUnsafeUpdates = true;
-            action();
-            web.AllowUnsafeUpdates = oldValue;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                web.AllowUnsafeUpdates = oldValue;
+            }
         }
 
         #endregion
@@ -371,8 +377,8 @@ namespace Zensalix.SharePoint.Util
 
         /// <summary>
         /// The lock only serialises callers in this process, so another server can still create the
-        /// same list concurrently. The returned list belongs to the system web, which may already
-        /// be disposed when the caller receives it.
+        /// same list concurrently. A new list is returned from the caller's web, because the system
+        /// web it was created in is disposed by then.
         /// </summary>
         public static SPList GetOrCreateList(this SPWeb web, string listName, string description, SPListTemplateType listTemplateType, Action<SPList> onListCreated)
         {
@@ -401,7 +407,7 @@ namespace Zensalix.SharePoint.Util
                             onListCreated(list);
                     });
 
-                return list;
+                return web.Lists[list.ID];
             }
         }
 
@@ -631,11 +637,6 @@ namespace Zensalix.SharePoint.Util
 
                             foreach (SPSite site in webApp.Sites)
                             {
-                                // Marks exceptions that were already handled inside the action, so
-                                // the outer catch does not rethrow them a second time when they
-                                // surface from the site call.
-                                var exceptionRaised = false;
-
                                 try
                                 {
                                     // We need to open the site with the local system account so that will function regardless of webapp policy
@@ -653,7 +654,6 @@ namespace Zensalix.SharePoint.Util
                                             }
                                             catch (Exception feature_ex)
                                             {
-                                                exceptionRaised = true;
                                                 // Continue with the other features even in when not throwing
                                                 if (throwExceptions) throw feature_ex;
                                             }
@@ -680,8 +680,6 @@ namespace Zensalix.SharePoint.Util
                                                         }
                                                         catch (Exception feature_ex)
                                                         {
-                                                            exceptionRaised = true;
-
                                                             // Continue with the other features even in when not throwing
                                                             if (throwExceptions) throw feature_ex;
                                                         }
@@ -695,8 +693,6 @@ namespace Zensalix.SharePoint.Util
                                         }
                                         catch (Exception allWeb_ex)
                                         {
-                                            exceptionRaised = true;
-
                                             // Continue with the other features even in when not throwing
                                             if (throwExceptions) throw allWeb_ex;
                                         }
@@ -704,11 +700,8 @@ namespace Zensalix.SharePoint.Util
                                 }
                                 catch (Exception site_ex)
                                 {
-                                    if (!exceptionRaised)
-                                    {
-                                        // Continue with the other sites
-                                        if (throwExceptions) throw site_ex;
-                                    }   
+                                    // Continue with the other sites
+                                    if (throwExceptions) throw site_ex;
                                 }
                                 finally
                                 {
@@ -776,11 +769,11 @@ namespace Zensalix.SharePoint.Util
                 var elementDefs = properties.Definition.GetElementDefinitions(System.Globalization.CultureInfo.InvariantCulture);
                 var webparts = elementDefs.Cast<Microsoft.SharePoint.Administration.SPElementDefinition>()
                                             .SelectMany(e => e.XmlDefinition
-                                                .ChildNodes.Cast<XmlElement>()
+                                                .ChildNodes.OfType<XmlElement>()
                                                 .Where(n => n.Name.Equals("File"))
                                                 .Select(n => n.Attributes["Url"].Value)).ToList();
 
-                var list = web.Lists["Web Part Gallery"];
+                var list = web.GetCatalog(SPListTemplateType.WebPartCatalog);
                 // The matches are materialised before deleting, so the deletions do not disturb
                 // the enumeration. Deleting backwards keeps the remaining indexes valid.
                 var items = list.Items.Cast<SPListItem>().Where(li => webparts.Contains(li.File.Name)).ToList();
