@@ -102,7 +102,7 @@ namespace Zensalix.SharePoint.ASPNet35Upgrade
 			    Name = "jsonSerialization",
 			    Parent = webServices,
 			    RequirePermission = false,
-			    AllowDefinition = System.Configuration.ConfigurationAllowDefinition.MachineToApplication
+			    AllowDefinition = System.Configuration.ConfigurationAllowDefinition.Everywhere
 			};
 			webConfig.ModifySection(jsonSerialization, type);
 

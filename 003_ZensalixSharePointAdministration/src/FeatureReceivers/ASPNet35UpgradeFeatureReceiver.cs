@@ -125,7 +125,7 @@ namespace Zensalix.SharePoint.Administration.FeatureReceivers
                     Name = "jsonSerialization",
                     Parent = webServicesGroup,
                     RequirePermission = false,
-                    AllowDefinition = System.Configuration.ConfigurationAllowDefinition.MachineToApplication
+                    AllowDefinition = System.Configuration.ConfigurationAllowDefinition.Everywhere
                 };
             webConfig.ModifySection(jsonSerializationSection, type);
 

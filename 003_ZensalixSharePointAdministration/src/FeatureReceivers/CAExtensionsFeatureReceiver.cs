@@ -22,6 +22,7 @@ namespace Zensalix.SharePoint.Administration.FeatureReceivers
                 // Only root webs that report IsCentralAdmin get the custom actions feature.
                 if (web.IsCentralAdmin())
                     web.Features.EnsureActivated(Config.CentralAdminCustomActionsFeatureID);
+                site.Dispose();
             }
         }
 
@@ -36,6 +37,7 @@ namespace Zensalix.SharePoint.Administration.FeatureReceivers
                 var web = site.RootWeb;
                 if (web.IsCentralAdmin())
                     web.Features.Remove(Config.CentralAdminCustomActionsFeatureID);
+                site.Dispose();
             }
         }
     }

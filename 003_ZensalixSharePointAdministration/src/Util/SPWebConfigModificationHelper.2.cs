@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Web;
@@ -40,7 +41,8 @@ namespace Zensalix.SharePoint.Administration.Util
 
         /// <summary>
         /// Any type other than Add or Remove does nothing. Remove is handed a newly built object,
-        /// so pass the same arguments that were used for the Add.
+        /// so pass the same arguments that were used for the Add: it takes out the entries with the
+        /// same name, path and owner.
         /// </summary>
         public void Modify(SPWebConfigModification modification, SPWebConfigModificationType type)
         {
@@ -50,7 +52,8 @@ namespace Zensalix.SharePoint.Administration.Util
                     WebConfigModifications.Add(modification);
                     break;
                 case SPWebConfigModificationType.Remove:
-                    WebConfigModifications.Remove(modification);
+                    foreach (var added in WebConfigModifications.Where(m => m.Name == modification.Name && m.Path == modification.Path && m.Owner == modification.Owner).ToList())
+                        WebConfigModifications.Remove(added);
                     break;
             }
         }
@@ -138,13 +141,13 @@ namespace Zensalix.SharePoint.Administration.Util
         }
 
         /// <summary>
-        /// Pushes every queued modification out to the farm's web.config files, then persists the
-        /// web application along with its modification collection.
+        /// Persists the web application along with its modification collection, then pushes the
+        /// persisted modifications out to the farm's web.config files.
         /// </summary>
         public void SaveChanges()
         {
-            WebApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
             WebApp.Update();
+            WebApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
         }
 
         public SPWebConfigModification CreateCompilationAssemblyModification(string assemblyName)
