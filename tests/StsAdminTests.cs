@@ -82,7 +82,8 @@ namespace Zensalix.Tests
             Assert.Contains("The following jobs encountered failures:" + Environment.NewLine + "\tSample Content Import", console);
 
             output = Run(new SmartExecuteJobDefinitionsCommand(), "smartexecutejobdefinitions", new StringDictionary(), out console);
-            Assert.Equal(string.Empty, output);
+            Assert.Equal("The smartexecutejobdefinitions command completed with 1 error", output);
+            Assert.Contains("The following jobs encountered failures:", console);
             Assert.DoesNotContain("Executing", console);
         }
 

@@ -24,10 +24,12 @@ namespace Zensalix.SharePoint.StsAdmin
             try
             {
                 var executor = new JobDefinitionExecutor(); 
-                executor.ExecuteJobDefinitions();
+                var report = executor.ExecuteJobDefinitions();
                 // Overwrites the count instead of adding to it; nothing else has been counted by
-                // this point.
-                ErrorCount = executor.ErrorCount;                
+                // this point. Jobs that had failed before this run stop it with no error of the
+                // executor's own, so they are counted instead; a job that fails in this run is
+                // counted once, by the executor.
+                ErrorCount = executor.ErrorCount > 0 ? executor.ErrorCount : report.FailedJobs.Count;
             }
             catch (Exception ex)
             {
