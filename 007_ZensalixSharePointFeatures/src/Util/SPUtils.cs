@@ -63,12 +63,17 @@ namespace Zensalix.SharePoint.Features.Util
         /// <param name="action"></param>
         public static void DoUnsafeUpdate(this SPWeb web, Action action)
         {
-            // The previous flag is restored afterwards; if the action throws, the restore is
-            // skipped and the flag stays true.
+            // The previous flag is restored afterwards, also when the action throws.
             var unsafeFlag = web.AllowUnsafeUpdates;
             web.AllowUnsafeUpdates = true;
-            action();
-            web.AllowUnsafeUpdates = unsafeFlag;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                web.AllowUnsafeUpdates = unsafeFlag;
+            }
         }
 
         /// <summary>

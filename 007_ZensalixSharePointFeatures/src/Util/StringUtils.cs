@@ -156,16 +156,15 @@ namespace Zensalix.SharePoint.Features.Util
             str = Regex.Replace(str, "&trade;", "(tm)", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, "&frasl;", "/", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, "&(quot|#34|#034|#x22);", "\"", RegexOptions.IgnoreCase);
-            // &amp; is decoded after the other named entities, so "&amp;lt;" becomes "&lt;" and is
-            // then turned into "<" by the next step.
-            str = Regex.Replace(str, "&(amp|#38|#038|#x26);", "&", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, "&(lt|#60|#060|#x3c);", "<", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, "&(gt|#62|#062|#x3e);", ">", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, "&(copy|#169);", "(c)", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, "&(reg|#174);", "(r)", RegexOptions.IgnoreCase);
 
-            // anything I don't clean up in the replacements above should be removed here
-            str = Regex.Replace(str, "&(.{2,6});", string.Empty, RegexOptions.IgnoreCase);
+            // anything I don't clean up in the replacements above should be removed here; &amp; is
+            // left for the last step, so "&amp;lt;" becomes the text "&lt;"
+            str = Regex.Replace(str, "&(?!(amp|#38|#038|#x26);)#?[a-z0-9]{2,6};", string.Empty, RegexOptions.IgnoreCase);
+            str = Regex.Replace(str, "&(amp|#38|#038|#x26);", "&", RegexOptions.IgnoreCase);
 
             // normalize space
             str = Regex.Replace(str, @"( )+", " ");
