@@ -231,9 +231,9 @@ namespace Zensalix.SharePoint.Features.Web.UI.UserControls
                             PerformDataBinding(web);
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        IsInvalidSite = true;
+                        Invalidate(ex.Message);
                     }
                 }
             }
