@@ -70,7 +70,14 @@ namespace Microsoft.SharePoint
         /// <summary>Document libraries (template 101) and galleries (113) hold files; other lists hold items.</summary>
         public SPBaseType BaseType
         {
-            get { return new[] { "DocumentLibrary", "101", "113" }.Contains((string)Element.Attribute("Template")) ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; }
+            get { return IsTemplate(SPListTemplateType.DocumentLibrary) || IsTemplate(SPListTemplateType.WebPartCatalog) ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; }
+        }
+
+        /// <summary>The farm file names a list's template by its number or by its name.</summary>
+        internal bool IsTemplate(SPListTemplateType template)
+        {
+            var value = (string)Element.Attribute("Template");
+            return value == ((int)template).ToString() || value == template.ToString();
         }
 
         public IEnumerable<SPListItem> Items { get { return Element.Elements("Item").Select(e => new SPListItem(this, e)).ToList(); } }

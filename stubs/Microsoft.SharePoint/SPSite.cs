@@ -219,8 +219,7 @@ namespace Microsoft.SharePoint
         /// <summary>The gallery of the template, found by its template whatever its title.</summary>
         public SPList GetCatalog(SPListTemplateType typeCatalog)
         {
-            var templates = new[] { ((int)typeCatalog).ToString(), typeCatalog.ToString() };
-            return Lists.Find(l => templates.Contains((string)l.Element.Attribute("Template"))) ?? throw new ArgumentException("Value does not fall within the expected range.");
+            return Lists.Find(l => l.IsTemplate(typeCatalog)) ?? throw new ArgumentException("Value does not fall within the expected range.");
         }
         public SPFeatureCollection Features { get { return new SPFeatureCollection(Element, this); } }
         public SPContentTypeCollection ContentTypes { get { return new SPContentTypeCollection(this); } }
