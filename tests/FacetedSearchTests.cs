@@ -21,7 +21,7 @@ using Zensalix.Office.Server.Web.UI.WebParts;
 
 namespace Zensalix.Tests
 {
-    /// <summary>001's faceted search over the sample farm's documents, its editor, and the rules of its facets.</summary>
+    /// <summary>Zensalix.Office.Server's faceted search over the sample farm's documents, its editor, and the rules of its facets.</summary>
     public class FacetedSearchTests
     {
         private static FacetProviderConfiguration Configuration(FacetedSearchWebPart part, string displayName)

@@ -33,7 +33,7 @@ namespace Zensalix.Tests
             return output;
         }
 
-        public const string WebPartFeatureFolder = "001_ZensalixOfficeServer/TEMPLATE/FEATURES/ZensalixFacetedSearchWebPart";
+        public const string WebPartFeatureFolder = "Zensalix.Office.Server/TEMPLATE/FEATURES/ZensalixFacetedSearchWebPart";
 
         private static string[] GalleryFiles()
         {

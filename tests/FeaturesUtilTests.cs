@@ -13,7 +13,7 @@ using SPUtils = Zensalix.SharePoint.Features.Util.SPUtils;
 
 namespace Zensalix.Tests
 {
-    /// <summary>007's utility library.</summary>
+    /// <summary>Zensalix.SharePoint.Features' utility library.</summary>
     public class FeaturesUtilTests
     {
         private class Person

@@ -10,7 +10,7 @@ using Zensalix.SharePoint.Util;
 
 namespace Zensalix.Tests
 {
-    /// <summary>002's SPUtils on the sample farm.</summary>
+    /// <summary>Zensalix.SharePoint's SPUtils on the sample farm.</summary>
     public class SharePointUtilsTests
     {
         private static SPWeb RootWeb()

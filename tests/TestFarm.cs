@@ -33,7 +33,7 @@ namespace Zensalix.Tests
             }
             Environment.SetEnvironmentVariable(SPFarm.FarmSetting, FarmFile);
             Environment.SetEnvironmentVariable(SPFarm.HiveSetting, string.Join(Path.PathSeparator.ToString(),
-                System.IO.Directory.GetDirectories(Root, "0*")));
+                System.IO.Directory.GetDirectories(Root, "Zensalix.*")));
             return SPFarm.Local;
         }
 

@@ -11,7 +11,7 @@ using Zensalix.SharePoint.Features.Web.UI.WebParts;
 
 namespace Zensalix.Tests
 {
-    /// <summary>007's web parts and 008's ListSelector, with the controls their markup declares.</summary>
+    /// <summary>Zensalix.SharePoint.Features' web parts and its Web.UI's ListSelector, with the controls their markup declares.</summary>
     public class WebPartTests
     {
         private class ReceivingControl : Control, IControlConsumer

@@ -94,6 +94,6 @@ public static class Program
     {
         var directory = AppDomain.CurrentDomain.BaseDirectory;
         while (!File.Exists(Path.Combine(directory, "Zensalix.sln"))) directory = Path.GetDirectoryName(directory.TrimEnd(Path.DirectorySeparatorChar));
-        return Directory.GetDirectories(directory, "0*");
+        return Directory.GetDirectories(directory, "Zensalix.*");
     }
 }
