@@ -14,4 +14,16 @@ namespace Zensalix.SharePoint.Administration.Util
         public bool RequirePermission { get; set; }
         public ConfigurationAllowDefinition AllowDefinition { get; set; }
     }
+
+    /// <summary>
+    /// Same as SectionGroup&lt;T&gt;, for a single configuration section.
+    /// </summary>
+    public class Section<T> : Section
+        where T : ConfigurationSection
+    {
+        public Section()
+        {
+            this.Type = typeof(T);
+        }
+    }
 }

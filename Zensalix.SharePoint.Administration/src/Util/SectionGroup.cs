@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 
 namespace Zensalix.SharePoint.Administration.Util
 {
@@ -11,5 +12,18 @@ namespace Zensalix.SharePoint.Administration.Util
         public SectionGroup Parent { get; set; }
         public string Name { get; set; }
         public Type Type { get; set; }
+    }
+
+    /// <summary>
+    /// Fills in Type from the generic argument, so a section group's type cannot be left unset or
+    /// drift from T.
+    /// </summary>
+    public class SectionGroup<T> : SectionGroup
+        where T : ConfigurationSectionGroup
+    {
+        public SectionGroup()
+        {
+            this.Type = typeof(T);
+        }
     }
 }
