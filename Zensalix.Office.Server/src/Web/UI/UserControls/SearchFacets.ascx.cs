@@ -23,7 +23,7 @@ namespace Zensalix.Office.Server.Web.UI.UserControls
         /// Hides the base Parent with a typed view; the cast throws unless this control is hosted
         /// directly by a FacetedSearchWebPart.
         /// </summary>
-        public FacetedSearchWebPart Parent
+        public new FacetedSearchWebPart Parent
         {
             get
             {
@@ -93,8 +93,7 @@ namespace Zensalix.Office.Server.Web.UI.UserControls
                 {
                     // This runs only on the first request and only while the hidden field is still
                     // empty, so a value set earlier is never overwritten.
-                    string value = Request.Form[key] ?? string.Empty;
-                    advSearchResTypeQueryHiddenField.Value = value;
+                    advSearchResTypeQueryHiddenField.Value = Request.Form[key] ?? string.Empty;
                 }
             }
 
