@@ -19,19 +19,18 @@ namespace Zensalix.SharePoint.FeatureReceivers
         /// </summary>
         public override void FeatureDeactivating(SPSite site, SPFeatureReceiverProperties properties)
         {
-            var element = properties.Definition.GetElementDefinitions(CultureInfo.InvariantCulture);
-            var webparts = element.Cast<SPElementDefinition>().SelectMany(e => e.XmlDefinition.ChildNodes.OfType<XmlElement>().Where(n => n.Name.Equals("File")).Select(n => n.Attributes["Url"].Value)).ToList();
+            var elementDefinitions = properties.Definition.GetElementDefinitions(CultureInfo.InvariantCulture);
+            var webparts = elementDefinitions.Cast<SPElementDefinition>().SelectMany(e => e.XmlDefinition.ChildNodes.OfType<XmlElement>().Where(n => n.Name.Equals("File")).Select(n => n.Attributes["Url"].Value)).ToList();
             var web = site.RootWeb;
-            var wpg = web.GetCatalog(SPListTemplateType.WebPartCatalog);
+            var webPartGallery = web.GetCatalog(SPListTemplateType.WebPartCatalog);
             // Matches are collected into a list first so that deleting does not change the
             // collection being enumerated.
-            var close = wpg.Items.Cast<SPListItem>().Where(li => webparts.Contains(li.File.Name)).ToList();
-            var i = close.Count - 1;
+            var matchingItems = webPartGallery.Items.Cast<SPListItem>().Where(li => webparts.Contains(li.File.Name)).ToList();
+            var i = matchingItems.Count - 1;
             // Walks backwards from the last match; an empty match list skips the loop.
             while (i >= 0)
             {
-                var li = close[i];
-                li.Delete();
+                matchingItems[i].Delete();
                 i--;
             }
         }

@@ -309,10 +309,9 @@ namespace Zensalix.SharePoint.Util
             T value = default(T);
             SPSecurity.RunWithElevatedPrivileges(() =>
                 {
-                    var persobj = SPFarm.Local as SPPersistedObject;
-                    var hashtable = persobj.Properties;
-                    if (hashtable.ContainsKey(key))
-                        value = (T)hashtable[key];
+                    var properties = SPFarm.Local.Properties;
+                    if (properties.ContainsKey(key))
+                        value = (T)properties[key];
                 });
             return value;
         }
@@ -487,10 +486,10 @@ namespace Zensalix.SharePoint.Util
 
                 return field;
             }
-            catch(ArgumentException agrEx)
+            catch(ArgumentException argEx)
             {
                 if (throwIfNotFound)
-                    throw new ArgumentException("Failed to find field with id '" + fieldId.ToString() + "'", "fieldId", agrEx);
+                    throw new ArgumentException("Failed to find field with id '" + fieldId.ToString() + "'", "fieldId", argEx);
 
                 return null;
             }
@@ -499,7 +498,7 @@ namespace Zensalix.SharePoint.Util
         /// <summary>
         /// GetField matches on either the internal name or the display name.
         /// </summary>
-        public static SPField GetFieldByName(this SPFieldCollection fields, string fieldName, bool throwIfNotfound)
+        public static SPField GetFieldByName(this SPFieldCollection fields, string fieldName, bool throwIfNotFound)
         {
             try
             {
@@ -507,10 +506,10 @@ namespace Zensalix.SharePoint.Util
 
                 return field;
             }
-            catch(ArgumentException agrEx)
+            catch(ArgumentException argEx)
             {
-                if (throwIfNotfound)
-                    throw new ArgumentException("Failed to find field with name '" + fieldName + "'", "fieldName", agrEx);
+                if (throwIfNotFound)
+                    throw new ArgumentException("Failed to find field with name '" + fieldName + "'", "fieldName", argEx);
                 
                 return null;
             }
@@ -610,9 +609,9 @@ namespace Zensalix.SharePoint.Util
                             {
                                 try
                                 {
-                                    var featureDefintion = definitions[featureId];
+                                    var featureDefinition = definitions[featureId];
 
-                                    switch (featureDefintion.Scope)
+                                    switch (featureDefinition.Scope)
                                     {
                                         case SPFeatureScope.Site:
                                             siteFeatures.Add(featureId);
@@ -780,8 +779,7 @@ namespace Zensalix.SharePoint.Util
 
                 for (int i = items.Count - 1; i >= 0; i--)
                 {
-                    var webPart = items[i];
-                    webPart.Delete();
+                    items[i].Delete();
                 }
             }
         }

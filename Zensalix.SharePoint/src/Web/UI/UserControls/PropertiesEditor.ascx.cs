@@ -69,9 +69,7 @@ namespace Zensalix.SharePoint.Web.UI.UserControls
 
         protected void btnAdd_Click(object sender, EventArgs e)
         {
-            string k = this.txtKey.Text;
-            string v = this.txtValue.Text;
-            this.AddProperty(k, v);
+            this.AddProperty(this.txtKey.Text, this.txtValue.Text);
             RedirectNeeded = true;
         }
 
@@ -125,8 +123,7 @@ namespace Zensalix.SharePoint.Web.UI.UserControls
                 case PropertiesScope.Web:
                     return this.Web.AllProperties;
                 case PropertiesScope.Farm:
-                    var farm = this.Web.Site.WebApplication.Farm;
-                    return farm.Properties;
+                    return this.Web.Site.WebApplication.Farm.Properties;
                 default:
                     throw new ArgumentException();
             }
