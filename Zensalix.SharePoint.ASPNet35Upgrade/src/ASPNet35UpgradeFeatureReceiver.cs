@@ -17,10 +17,6 @@ namespace Zensalix.SharePoint.ASPNet35Upgrade
 		private readonly Assembly SystemXmlLinqAssembly = typeof(System.Xml.Linq.XObject).Assembly;
 		private readonly Assembly SystemDataDataSetExtensionsAssembly = typeof(System.Data.DataRowComparer).Assembly;
 
-		public ASPNet35UpgradeFeatureReceiver()
-		{
-		}
-
 		/// <summary>
 		/// All entries are collected through a single helper and written in one final save, apart
 		/// from the intermediate saves the section groups need.
@@ -47,17 +43,17 @@ namespace Zensalix.SharePoint.ASPNet35Upgrade
 		{
 			// Every step is called with the same modification type, so the helper methods could
 			// also be driven with Remove.
-			SPWebConfigModificationType Mod = SPWebConfigModificationType.Add;
-			AddSectionGroupModifications(webConfig, Mod);
+			SPWebConfigModificationType type = SPWebConfigModificationType.Add;
+			AddSectionGroupModifications(webConfig, type);
 			// The trailing true and the "*" type name mark every type in System.Web.UI of the
 			// extensions assembly as a safe control.
-			webConfig.ModifySafeControl(SystemWebExtensionsAssembly, "System.Web.UI", "*", true, Mod);
-			AddHttpHandlerModifications(webConfig, Mod);
-			webConfig.ModifyHttpModule<ScriptModule>("ScriptModule", WebConfigEntryActionType.Add, Mod);
-			AddAssemblyModifications(webConfig, Mod);
-			AddControls(webConfig, Mod);
-			AddDependentAssemblies(webConfig, Mod);
-			AddRootLevelModifications(webConfig, Mod);
+			webConfig.ModifySafeControl(SystemWebExtensionsAssembly, "System.Web.UI", "*", true, type);
+			AddHttpHandlerModifications(webConfig, type);
+			webConfig.ModifyHttpModule<ScriptModule>("ScriptModule", WebConfigEntryActionType.Add, type);
+			AddAssemblyModifications(webConfig, type);
+			AddControls(webConfig, type);
+			AddDependentAssemblies(webConfig, type);
+			AddRootLevelModifications(webConfig, type);
 		}
 
 		private void AddDependentAssemblies(SPWebConfigModificationHelper webConfig, SPWebConfigModificationType type)
@@ -136,23 +132,23 @@ namespace Zensalix.SharePoint.ASPNet35Upgrade
 
 		private void AddHttpHandlerModifications(SPWebConfigModificationHelper webConfig, SPWebConfigModificationType type)
 		{
-			var handlerAction = new System.Web.Configuration.HttpHandlerAction("*.asmx", null, "*");
+			var asmxHandler = new System.Web.Configuration.HttpHandlerAction("*.asmx", null, "*");
 			// The existing *.asmx handler is removed before the script handler for the same path
 			// is added, so the AJAX factory is the only one matched for that path.
-			webConfig.ModifyHttpHandler(handlerAction, WebConfigEntryActionType.Remove, type);
+			webConfig.ModifyHttpHandler(asmxHandler, WebConfigEntryActionType.Remove, type);
 
-			var handlerAction2 = new System.Web.Configuration.HttpHandlerAction("*.asmx", "System.Web.Script.Services.ScriptHandlerFactory, System.Web.Extensions, Version=3.5.0.0, Culture=neutral, PublicKeyToken=31BF3856AD364E35", "*");
-				webConfig.ModifyHttpHandler(handlerAction2,WebConfigEntryActionType.Add, type);
+			var scriptHandler = new System.Web.Configuration.HttpHandlerAction("*.asmx", "System.Web.Script.Services.ScriptHandlerFactory, System.Web.Extensions, Version=3.5.0.0, Culture=neutral, PublicKeyToken=31BF3856AD364E35", "*");
+				webConfig.ModifyHttpHandler(scriptHandler,WebConfigEntryActionType.Add, type);
 
 			// The same handler object is reused with only its path changed, so *_AppService.axd is
 			// served by the same ScriptHandlerFactory type and verbs as *.asmx.
-			handlerAction2.Path = "*_AppService.axd";
-				webConfig.ModifyHttpHandler(handlerAction2,WebConfigEntryActionType.Add, type);
+			scriptHandler.Path = "*_AppService.axd";
+				webConfig.ModifyHttpHandler(scriptHandler,WebConfigEntryActionType.Add, type);
 
 			// Only GET and HEAD are mapped, because script resources are only fetched, never
 			// posted.
-			var handlerAction4 = new System.Web.Configuration.HttpHandlerAction("ScriptResource.axd", typeof(ScriptResourceHandler).AssemblyQualifiedName, "GET,HEAD");
-				webConfig.ModifyHttpHandler(handlerAction4,WebConfigEntryActionType.Add, type);
+			var scriptResourceHandler = new System.Web.Configuration.HttpHandlerAction("ScriptResource.axd", typeof(ScriptResourceHandler).AssemblyQualifiedName, "GET,HEAD");
+				webConfig.ModifyHttpHandler(scriptResourceHandler,WebConfigEntryActionType.Add, type);
 		}
 
 		private void AddAssemblyModifications(SPWebConfigModificationHelper webConfig, SPWebConfigModificationType type)

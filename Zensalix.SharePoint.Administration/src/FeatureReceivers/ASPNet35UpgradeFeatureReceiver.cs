@@ -167,9 +167,9 @@ namespace Zensalix.SharePoint.Administration.FeatureReceivers
             // The 2.0 handler has to go before the script handler factory is added for the same
             // path and verb, or two *.asmx entries would compete.
             webConfig.ModifyHttpHandler(
-                originalActionValues: asmxHandler,
-                addHandler: WebConfigEntryActionType.Remove,
-                modificationType: type);
+                handler: asmxHandler,
+                actionType: WebConfigEntryActionType.Remove,
+                type: type);
 
             var scriptHandler = new HttpHandlerAction(
                 "*.asmx",
@@ -177,30 +177,30 @@ namespace Zensalix.SharePoint.Administration.FeatureReceivers
                 "*");
 
             webConfig.ModifyHttpHandler(
-                originalActionValues: scriptHandler,
-                addHandler: WebConfigEntryActionType.Add,
-                modificationType: type);
+                handler: scriptHandler,
+                actionType: WebConfigEntryActionType.Add,
+                type: type);
 
             // The same object is reused, so the *_AppService.axd handler gets the same factory
             // type and "*" verb as *.asmx.
             scriptHandler.Path = "*_AppService.axd";
 
             webConfig.ModifyHttpHandler(
-                originalActionValues: scriptHandler,
-                addHandler: WebConfigEntryActionType.Add,
-                modificationType: type);
+                handler: scriptHandler,
+                actionType: WebConfigEntryActionType.Add,
+                type: type);
 
 
             // ScriptResource.axd serves embedded scripts, so it is limited to GET and HEAD.
-            var scriptresourceHandler = new HttpHandlerAction(
+            var scriptResourceHandler = new HttpHandlerAction(
                 "ScriptResource.axd",
                 typeof(ScriptResourceHandler).AssemblyQualifiedName,
                 "GET,HEAD");
 
             webConfig.ModifyHttpHandler(
-                originalActionValues: scriptresourceHandler,
-                addHandler: WebConfigEntryActionType.Add,
-                modificationType: type);
+                handler: scriptResourceHandler,
+                actionType: WebConfigEntryActionType.Add,
+                type: type);
 
         }
 

@@ -73,9 +73,9 @@ namespace Zensalix.SharePoint.Administration.Util
             Modify(CreateHttpModuleModification<T>(name, actionType), type);
         }
 
-        public void ModifyHttpHandler(HttpHandlerAction originalActionValues, WebConfigEntryActionType addHandler, SPWebConfigModificationType modificationType)
+        public void ModifyHttpHandler(HttpHandlerAction handler, WebConfigEntryActionType actionType, SPWebConfigModificationType type)
         {
-            Modify(CreateHttpHandlerModification(originalActionValues, addHandler), modificationType);
+            Modify(CreateHttpHandlerModification(handler, actionType), type);
         }
 
         public void ModifyAppSetting(string key, string value, SPWebConfigModificationType type)
@@ -273,15 +273,15 @@ namespace Zensalix.SharePoint.Administration.Util
         public SPWebConfigModification CreateHttpHandlerModification(HttpHandlerAction handler, WebConfigEntryActionType actionType)
         {
             // The enum name, lowercased ("add" or "remove"), becomes the XML element name.
-            string methodName = actionType.ToString().ToLower();
+            string elementName = actionType.ToString().ToLower();
             // The path steps up and back into httpHandlers so that a predicate can be inserted.
             // "0=0" and "1=1" are both always true, but they give add and remove entries for the
             // same handler different names. For example, Add with verb "*" and path "x.axd" gives
             // ../httpHandlers[1=1]/add[@verb='*' and @path='x.axd'].
-            string xpath = string.Format("../httpHandlers[{0}]/{1}[@verb='{2}' and @path='{3}']", actionType == WebConfigEntryActionType.Remove ? "0=0" : "1=1", methodName, handler.Verb, handler.Path);
+            string xpath = string.Format("../httpHandlers[{0}]/{1}[@verb='{2}' and @path='{3}']", actionType == WebConfigEntryActionType.Remove ? "0=0" : "1=1", elementName, handler.Verb, handler.Path);
             string path = "configuration/system.web/httpHandlers";
 
-            var value = new StringBuilder().AppendFormat("<{0} verb=\"{1}\" path=\"{2}\"", methodName, handler.Verb, handler.Path);
+            var value = new StringBuilder().AppendFormat("<{0} verb=\"{1}\" path=\"{2}\"", elementName, handler.Verb, handler.Path);
             // validate and type are written only for an add element. A remove element carries just
             // verb and path.
             if (actionType == WebConfigEntryActionType.Add)
@@ -301,13 +301,13 @@ namespace Zensalix.SharePoint.Administration.Util
 
         public SPWebConfigModification CreateHttpModuleModification<T>(string name, WebConfigEntryActionType actionType) where T : IHttpModule
         {
-            string methodName = actionType.ToString().ToLower();
+            string elementName = actionType.ToString().ToLower();
             // Same scheme as the handler XPath. For example, Remove with name "m" gives
             // ../httpModules[0=0]/remove[@name='m'].
-            string xpath = string.Format("../httpModules[{0}]/{1}[@name='{2}']", actionType == WebConfigEntryActionType.Remove ? "0=0" : "1=1", methodName, name);
+            string xpath = string.Format("../httpModules[{0}]/{1}[@name='{2}']", actionType == WebConfigEntryActionType.Remove ? "0=0" : "1=1", elementName, name);
             string path = "configuration/system.web/httpModules";
 
-            var value = new StringBuilder().AppendFormat("<{0} name=\"{1}\"", methodName, name);
+            var value = new StringBuilder().AppendFormat("<{0} name=\"{1}\"", elementName, name);
             // The module type is taken from T and written only for an add element.
             if (actionType == WebConfigEntryActionType.Add)
                 value.AppendFormat(" type=\"{0}\"", typeof(T).AssemblyQualifiedName);
