@@ -181,7 +181,7 @@ namespace Zensalix.SharePoint.Features.Util
             if (string.IsNullOrEmpty(text)) return string.Empty;
             var limit = characters;
             // Text at or below the limit is returned unchanged, with no ellipsis.
-            if (!(text.Length > limit)) return text;
+            if (text.Length <= limit) return text;
             // Three characters are reserved for the ellipsis, e.g. 10 characters leaves 7 of text.
             if (addEllipsis) limit -= 3;
             limit = Math.Max(0, Math.Min(text.Length, limit));
@@ -192,7 +192,7 @@ namespace Zensalix.SharePoint.Features.Util
                 // Cuts back to the last space only when that space lies within 10 characters of
                 // the requested length, so a long word is not dropped wholesale.
                 if (lastSpacePos > 0 && characters - lastSpacePos < 10)
-                    text = text.Substring(0, text.LastIndexOf(" "));
+                    text = text.Substring(0, lastSpacePos);
             }
             if (addEllipsis) text += "...";
             return text;

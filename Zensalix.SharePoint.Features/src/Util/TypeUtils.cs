@@ -68,9 +68,7 @@ namespace Zensalix.SharePoint.Features.Util
 
         public static Type GetNullableUnderlyingType(this Type type)
         {
-            var nullableConverter =
-                new NullableConverter(type);
-            return nullableConverter.UnderlyingType;
+            return new NullableConverter(type).UnderlyingType;
         }
 
         public static bool IsNullOrEmpty(object o)
