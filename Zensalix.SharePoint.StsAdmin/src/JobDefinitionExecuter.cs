@@ -13,7 +13,7 @@ namespace Zensalix.SharePoint.StsAdmin
     public class JobDefinitionExecuter : BaseConsoleHelper
     {
         private int _jobExecutionTimeoutSeconds;
-        private List<Guid> _failedJobIds;
+        private List<Guid> _reportedFailedJobIds;
 
         public int JobExecutionTimeoutSeconds
         {
@@ -30,13 +30,13 @@ namespace Zensalix.SharePoint.StsAdmin
         public JobDefinitionExecuter(int jobExecutionTimeoutSeconds)
         {
             JobExecutionTimeoutSeconds = jobExecutionTimeoutSeconds;
-            FailedJobIds = new List<Guid>();
+            ReportedFailedJobIds = new List<Guid>();
         }
 
-        private List<Guid> FailedJobIds
+        private List<Guid> ReportedFailedJobIds
         {
-            get { return _failedJobIds; }
-            set { _failedJobIds = value; }
+            get { return _reportedFailedJobIds; }
+            set { _reportedFailedJobIds = value; }
         }
 
 
@@ -60,17 +60,17 @@ namespace Zensalix.SharePoint.StsAdmin
                                       .Where(j =>
                                     j.Status.Is(SPRunningJobStatus.Failed, SPRunningJobStatus.Aborted))
                                       .Select(j => j.JobDefinitionId).ToList();
-            // Only failures not yet in FailedJobIds are reported, so each failing job title is
-            // printed once across all passes.
-            var resubmittedJobs = oneTimeJobs.Where(j => failedJobIds.Contains(j.Id) && !FailedJobIds.Contains(j.Id)).ToList();
+            // Only failures not yet in ReportedFailedJobIds are reported, so each failing job
+            // title is printed once across all passes.
+            var newlyFailedJobs = oneTimeJobs.Where(j => failedJobIds.Contains(j.Id) && !ReportedFailedJobIds.Contains(j.Id)).ToList();
 
-            if (resubmittedJobs.Count > 0)
+            if (newlyFailedJobs.Count > 0)
             {
                 Console.WriteLine("The following jobs encountered failures:");
-                foreach (var resubmittedJob in resubmittedJobs)
-                    Console.WriteLine(string.Format("\t{0}", resubmittedJob.Title));
+                foreach (var failedJob in newlyFailedJobs)
+                    Console.WriteLine(string.Format("\t{0}", failedJob.Title));
 
-                FailedJobIds.AddRange(resubmittedJobs.Select(j => j.Id));
+                ReportedFailedJobIds.AddRange(newlyFailedJobs.Select(j => j.Id));
             }
 
             // Jobs whose running instance failed or aborted are never executed again, including
@@ -96,7 +96,8 @@ namespace Zensalix.SharePoint.StsAdmin
                 while (RunningJobsExist)
                 {
                     // If jobs are still online or initialized after JobExecutionTimeoutSeconds
-                    // (300 by default), the TimeoutException ends the whole run.
+                    // (300 by default), the TimeoutException is reported as an error by
+                    // DoConsoleAction, and the next pass still starts.
                     if (sw.Elapsed.TotalSeconds > JobExecutionTimeoutSeconds)
                         throw new TimeoutException(" Job execution timed out");
                     Console.Write(".");

@@ -77,8 +77,7 @@ namespace Zensalix.SharePoint.StsAdmin
 
             // The loop ends when a round finds no due jobs; a job whose one-time schedule stays in
             // place and due would be run again in every round.
-            int jobCount = 0;
-            jobCount = ExecuteJobDefinitions(SPFarm.Local.TimerService);
+            int jobCount = ExecuteJobDefinitions(SPFarm.Local.TimerService);
             jobCount += ExecuteJobDefinitions(SPFarm.Local.Services.GetValue<SPWebService>());
             if (jobCount > 0)
             {

@@ -203,7 +203,7 @@ namespace Zensalix.SharePoint.StsAdmin
                 HandleError(wsEx, true);
             }
             // Runs even when the web application scan failed as a whole.
-            DoConsoleAction(String.Format("Taking inventory of activated features in the farm"), () =>
+            DoConsoleAction("Taking inventory of activated features in the farm", () =>
             {
                 if (!inventory.HasFeatureDefinitions(SPFeatureScope.Farm)) return;
                 var ids = service.Features.Cast<SPFeature>().Select(f => f.DefinitionId).ToList();
